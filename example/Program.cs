@@ -15,10 +15,10 @@ new Thread(() =>
 }) { IsBackground = true }.Start();
 while (player.Busy || !lines.IsCompleted)
 {
-    Thread.Sleep(20);
-    player.Frame();
     if (!player.Busy && lines.TryTake(out var typed) && !player.Click(typed))
     {
         Console.WriteLine($"No visible button \"{typed}\".");
     }
+    Thread.Sleep(20);
+    player.Frame();
 }
