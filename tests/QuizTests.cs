@@ -58,12 +58,10 @@ public class QuizTests : IDisposable
 
     Image[] Options => Enumerable.Range(1, 4).Select(i => player.Find($"{i}").GetComponent<Image>()).ToArray();
 
+    Sprite Answer => Items.Single(item => item.TextAnswer == Text("TextAnswer")).ImageAnswer;
+
     /// <summary>The label of an option that holds the answer's picture, or of one that does not.</summary>
-    string Option(bool right)
-    {
-        var answer = Items.Single(item => item.TextAnswer == Text("TextAnswer")).ImageAnswer;
-        return Options.First(option => (option.sprite == answer) == right).gameObject.name;
-    }
+    string Option(bool right) => Options.First(option => (option.sprite == Answer) == right).gameObject.name;
 
     [Fact]
     public void TopicsAreTheFoldersInQuestCollection()
@@ -126,7 +124,7 @@ public class QuizTests : IDisposable
     {
         Folder("Animals/Farm", Farm);
         Click("Animals", "Farm");
-        var answer = Items.Single(item => item.TextAnswer == Text("TextAnswer")).ImageAnswer;
+        var answer = Answer;
         Assert.Single(Options, option => option.sprite == answer);
         Assert.Equal(4, Options.Select(option => option.sprite).Distinct().Count());
         Assert.Equal("0 / 5", Text("StatusAll"));
