@@ -143,7 +143,7 @@ public class ContentUI : MonoBehaviour
         }
         foreach (var item in DirectoryExample)
         {
-            string filename = Path.GetFileNameWithoutExtension(item);
+            string filename = Path.GetFileName(item);
             var joda = Instantiate(QuestSwitchItem, QuestSwitchList);
             var Button = joda.GetComponentInChildren<Button>();
             var Text = joda.GetComponentInChildren<Text>();
@@ -187,7 +187,7 @@ public class ContentUI : MonoBehaviour
         }
         foreach (var item in DirectoryExample)
         {
-            string filename = Path.GetFileNameWithoutExtension(item);
+            string filename = Path.GetFileName(item);
             var joda = Instantiate(QuestSwitchItem, QuestSwitchListCategory);
             var Button = joda.GetComponentInChildren<Button>();
             var Text = joda.GetComponentInChildren<Text>();
@@ -251,6 +251,12 @@ public class ContentUI : MonoBehaviour
             File.WriteAllText(Path.Combine(DirectoryMasterFile), JsonUtility.ToJson(SettingsCore));
         }
         SettingsCore = JsonUtility.FromJson<Settings>(File.ReadAllText(Path.Combine(DirectoryMasterFile)));
+        // The previous category's sprites and their textures are destroyed before the lists are replaced.
+        foreach (var old in SpritesOptions)
+        {
+            DestroyImmediate(old.texture);
+            DestroyImmediate(old);
+        }
         Items = new List<Item>();
         SpritesOptions = new List<Sprite>();
         // The path is the topic folder and then the category folder, relative to QuestCollection.
@@ -280,6 +286,11 @@ public class ContentUI : MonoBehaviour
             if (extense == ".png" || extense == ".jpg" || extense == ".jpeg")
             {
                 Texture2D spriteTexture = LoadTexture(item);
+                // A picture that can't be decoded is skipped.
+                if (spriteTexture == null)
+                {
+                    continue;
+                }
                 // The pivot is at the bottom-left, and the texture is used whole at 100 pixels per
                 // unit.
                 Sprite spr = Sprite.Create(spriteTexture, new Rect(0, 0, spriteTexture.width, spriteTexture.height), new Vector2(0, 0), 100.0f, 0, SpriteMeshType.FullRect);

@@ -103,6 +103,7 @@ public class QuizTests : IDisposable
     {
         Folder("Animals/Farm", "cow.png", "horse.jpg", "pig.jpeg", "notes.txt", "duck.PNG");
         Folder("Animals/Empty");
+        File.WriteAllText(Path.Combine(collection, "Animals/Farm/bad.png"), "not a picture");
         Click("Animals", "Farm");
         Assert.Equal(new[] { "cow", "horse", "pig" }, Items.Select(item => item.TextAnswer).Order());
         Assert.All(Items, item => Assert.Equal((3f, 2f), (item.ImageAnswer.rect.width, item.ImageAnswer.rect.height)));
