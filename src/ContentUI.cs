@@ -133,20 +133,20 @@ public class ContentUI : MonoBehaviour
         {
             Directory.CreateDirectory(DirectoryMaster);
         }
-        var DirectoryExample = Directory.GetDirectories(DirectoryMaster);
+        var Directories = Directory.GetDirectories(DirectoryMaster);
         CleanTransform(QuestSwitchList);
         // With no topic folders, only the empty notice is shown and no buttons are built.
-        if ( DirectoryExample.Length < 1)
+        if ( Directories.Length < 1)
         {
             LanguageEmpty.SetActive(true);
             return;
         }
-        foreach (var item in DirectoryExample)
+        foreach (var item in Directories)
         {
             string filename = Path.GetFileName(item);
-            var joda = Instantiate(QuestSwitchItem, QuestSwitchList);
-            var Button = joda.GetComponentInChildren<Button>();
-            var Text = joda.GetComponentInChildren<Text>();
+            var entry = Instantiate(QuestSwitchItem, QuestSwitchList);
+            var Button = entry.GetComponentInChildren<Button>();
+            var Text = entry.GetComponentInChildren<Text>();
             Text.text = filename;
             // Each iteration's foreach variable is captured separately, so every button starts its
             // own folder.
@@ -178,19 +178,19 @@ public class ContentUI : MonoBehaviour
         {
             Directory.CreateDirectory(DirectoryMaster);
         }
-        var DirectoryExample = Directory.GetDirectories(DirectoryMaster);
+        var Directories = Directory.GetDirectories(DirectoryMaster);
         CleanTransform(QuestSwitchListCategory);
-        if (DirectoryExample.Length < 1)
+        if (Directories.Length < 1)
         {
             CategoryEmpty.SetActive(true); 
             return;
         }
-        foreach (var item in DirectoryExample)
+        foreach (var item in Directories)
         {
             string filename = Path.GetFileName(item);
-            var joda = Instantiate(QuestSwitchItem, QuestSwitchListCategory);
-            var Button = joda.GetComponentInChildren<Button>();
-            var Text = joda.GetComponentInChildren<Text>();
+            var entry = Instantiate(QuestSwitchItem, QuestSwitchListCategory);
+            var Button = entry.GetComponentInChildren<Button>();
+            var Text = entry.GetComponentInChildren<Text>();
             Text.text = filename;
             Button.onClick.AddListener(() => {
                 StartGame(filename);
@@ -263,10 +263,10 @@ public class ContentUI : MonoBehaviour
         string[] files = Directory.GetFiles(DirectoryMaster + DirectorySwitch+"/"+CategorySwitch);
         foreach (var item in files)
         {
-            string filename = Path.GetExtension(item);
+            string extension = Path.GetExtension(item);
             // Images are counted in a first pass so the progress text knows the total before
             // anything is decoded. Extension matching is case-sensitive.
-            if (filename == ".png" || filename == ".jpg" || filename == ".jpeg")
+            if (extension == ".png" || extension == ".jpg" || extension == ".jpeg")
             {
                 LevelMax++;
 
@@ -281,9 +281,9 @@ public class ContentUI : MonoBehaviour
         foreach (var item in files)
         {
             TextLoadLevels.text = string.Format("{0} / {1}", LevelLoad, LevelMax);
-            string tetx = Path.GetFileNameWithoutExtension(item);
-            string extense = Path.GetExtension(item);
-            if (extense == ".png" || extense == ".jpg" || extense == ".jpeg")
+            string text = Path.GetFileNameWithoutExtension(item);
+            string extension = Path.GetExtension(item);
+            if (extension == ".png" || extension == ".jpg" || extension == ".jpeg")
             {
                 Texture2D spriteTexture = LoadTexture(item);
                 // A picture that can't be decoded is skipped.
@@ -295,7 +295,7 @@ public class ContentUI : MonoBehaviour
                 // unit.
                 Sprite spr = Sprite.Create(spriteTexture, new Rect(0, 0, spriteTexture.width, spriteTexture.height), new Vector2(0, 0), 100.0f, 0, SpriteMeshType.FullRect);
                 // The file name without its extension is the answer word shown for this picture.
-                Items.Add(new Item() { TextAnswer = tetx, ImageAnswer = spr });
+                Items.Add(new Item() { TextAnswer = text, ImageAnswer = spr });
                 SpritesOptions.Add(spr);
                 LevelLoad++;
                 // This yields for a frame so the progress text can redraw between images.
