@@ -212,7 +212,7 @@ public class ContentUI : MonoBehaviour
         }
         foreach (GameObject child in array)
         {
-            DestroyImmediate(child.gameObject);
+            DestroyImmediate(child);
         }
     }
     public void StartGame(string directory)
@@ -248,9 +248,9 @@ public class ContentUI : MonoBehaviour
         // finds a file. JsonUtility serializes the private Speed field, not the property.
         if (!File.Exists(DirectoryMasterFile))
         {
-            File.WriteAllText(Path.Combine(DirectoryMasterFile), JsonUtility.ToJson(SettingsCore));
+            File.WriteAllText(DirectoryMasterFile, JsonUtility.ToJson(SettingsCore));
         }
-        SettingsCore = JsonUtility.FromJson<Settings>(File.ReadAllText(Path.Combine(DirectoryMasterFile)));
+        SettingsCore = JsonUtility.FromJson<Settings>(File.ReadAllText(DirectoryMasterFile));
         // The previous category's sprites and their textures are destroyed before the lists are replaced.
         foreach (var old in SpritesOptions)
         {
